@@ -111,10 +111,7 @@ namespace FileWatcher
                 // International delivery format allows non-ASCII characters in the mail addresses
                 // when the server supports it.
                 smtpClient.DeliveryFormat = SmtpDeliveryFormat.International;
-                // Setting UseDefaultCredentials to true selects the process credentials. Assigning
-                // Credentials just below replaces them, so the server receives the sender address
-                // and the decrypted password.
-                smtpClient.UseDefaultCredentials = true;
+                // The server receives the sender address and the decrypted password.
                 System.Net.NetworkCredential basicCredential = new System.Net.NetworkCredential(senderMailAddress, senderPassword);
                 smtpClient.Credentials = basicCredential;
 
