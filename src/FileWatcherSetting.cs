@@ -53,11 +53,26 @@ namespace FileWatcher
         private void FileSystemWatcher_Error(object sender, ErrorEventArgs e)
         {
             ProgressMessageInfo?.Invoke($"{DateTime.Now} Es wurd eine Ausnahme '{e.GetException()}' ausgelöst. Der FileWatcher wird neu gestartet.", EventArgs.Empty);
+            // The old watcher is disposed, so after the restart only the new one raises events.
+            fileSystemWatcher?.Dispose();
             fileSystemWatcher = null;
-            // The 10-second pause gives an unreachable share time to return. It blocks the thread
-            // that raised the error event.
-            System.Threading.Thread.Sleep(new TimeSpan(0, 0, 0, 10));
-            CreateFileSystemWatcher();
+            // The 10-second pause gives an unreachable share time to return. While the start still
+            // fails, it is tried again every 10 seconds. This blocks the thread that raised the
+            // error event.
+            bool started = false;
+            while (!started)
+            {
+                System.Threading.Thread.Sleep(new TimeSpan(0, 0, 0, 10));
+                try
+                {
+                    CreateFileSystemWatcher();
+                    started = true;
+                }
+                catch (Exception ex)
+                {
+                    ProgressMessageInfo?.Invoke($"{DateTime.Now} {SourceUncPath} konnte nicht gestartet werden: '{ex.Message}'. Neuer Versuch in 10 Sekunden.", EventArgs.Empty);
+                }
+            }
         }
 
         private void FileSystemWatcher_Created(object sender, FileSystemEventArgs e)

@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 
 using netDumbster.smtp;
 using Xunit;
@@ -61,6 +63,44 @@ namespace FileWatcher.Tests
             for (int i = 0; i < 200 && !condition(); i++)
             {
                 Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>
+        /// Meldet über den Watcher des Eintrags einen Fehler, wie ihn das System meldet, in einem eigenen Thread.
+        /// </summary>
+        private static Task RaiseWatcherError(FileWatcherSetting setting)
+        {
+            object watcher = typeof(FileWatcherSetting).GetField("fileSystemWatcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(setting);
+            MethodInfo onError = typeof(FileSystemWatcher).GetMethod("OnError", BindingFlags.NonPublic | BindingFlags.Instance);
+            return Task.Run(() => onError.Invoke(watcher, new object[] { new ErrorEventArgs(new InternalBufferOverflowException()) }));
+        }
+
+        [Fact]
+        public void WatcherErrorRestartsOneWatcherAndRetriesUntilFolderIsBack()
+        {
+            int port = FreePort();
+            SaveAndLoadMailSettings(port);
+            var messages = new ConcurrentQueue<string>();
+            using (var server = SimpleSmtpServer.Start(port))
+            {
+                string folder = NewFolder();
+                var setting = Watch(folder, "a@example.com", false, messages);
+
+                Assert.True(RaiseWatcherError(setting).Wait(15000));
+                File.WriteAllText(Path.Combine(folder, "eins.txt"), "neu");
+                WaitFor(() => server.ReceivedEmailCount >= 1);
+                Thread.Sleep(1000);
+                Assert.Equal(1, server.ReceivedEmailCount);
+
+                Directory.Delete(folder, true);
+                Task restart = RaiseWatcherError(setting);
+                WaitFor(() => messages.Any(m => m.Contains("konnte nicht gestartet werden")));
+                Directory.CreateDirectory(folder);
+                Assert.True(restart.Wait(15000));
+                File.WriteAllText(Path.Combine(folder, "zwei.txt"), "neu");
+                WaitFor(() => server.ReceivedEmailCount >= 2);
+                Assert.Contains(server.ReceivedEmail, m => m.Headers["Subject"] == "Eine neue Datei wurde erstellt: zwei.txt");
             }
         }
 
