@@ -76,6 +76,14 @@ namespace FileWatcher
         }
 
         /// <summary>
+        /// Wandelt eine List um; ohne diese Überladung nähme list.ToDataSet() die für ein einzelnes Objekt.
+        /// </summary>
+        public static DataSet ToDataSet<T>(this List<T> list)
+        {
+            return ToDataSet((IList<T>)list);
+        }
+
+        /// <summary>
         /// Wraps a single object as a one-row table. Unlike the list overload, the first failing
         /// getter ends filling for the rest of the row, but the row is still added.
         /// </summary>

@@ -20,7 +20,8 @@ public static class ListConverter
             for (int i = 0; i < properties.Count; i++)
             {
                 PropertyDescriptor prop = properties[i];
-                table.Columns.Add(prop.Name, prop.PropertyType);
+                // DataColumn does not take Nullable types, so int? becomes an int column.
+                table.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
             }
             foreach (T item in data)
             {

@@ -30,10 +30,13 @@ namespace FileWatcher.Tests
             DataTable table = ListConverter.ToDataTable(new List<FileWatcherSetting> { new FileWatcherSetting { SourceUncPath = "/a", ReceiverMailAddresses = null, IncludeSubdirectories = true } });
             Assert.Equal(new object[] { "/a", DBNull.Value, true }, table.Rows[0].ItemArray);
 
-            DataTable set = ListConverter.ToDataSet(new List<Row> { new Row { Name = "a", Count = 1 }, new Row() }).Tables[0];
-            Assert.Equal(typeof(int), set.Columns["Count"].DataType);
-            Assert.Equal(new object[] { "a", 1 }, set.Rows[0].ItemArray);
-            Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, set.Rows[1].ItemArray);
+            var rows = new List<Row> { new Row { Name = "a", Count = 1 }, new Row() };
+            foreach (DataTable set in new[] { ListConverter.ToDataSet(rows).Tables[0], ListConverter.ToDataTable(rows) })
+            {
+                Assert.Equal(typeof(int), set.Columns["Count"].DataType);
+                Assert.Equal(new object[] { "a", 1 }, set.Rows[0].ItemArray);
+                Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, set.Rows[1].ItemArray);
+            }
         }
 
         [Fact]
@@ -43,7 +46,7 @@ namespace FileWatcher.Tests
             Assert.Equal("Int32", numbers.Columns[0].ColumnName);
             Assert.Equal(4, numbers.Rows[1][0]);
 
-            DataTable list = DataSetHelper.ToDataSet<BrokenRow>(new List<BrokenRow> { new BrokenRow() }).Tables[0];
+            DataTable list = new List<BrokenRow> { new BrokenRow() }.ToDataSet().Tables[0];
             Assert.Equal(new object[] { "x", DBNull.Value, "y" }, list.Rows[0].ItemArray);
 
             DataTable single = DataSetHelper.ToDataSet(new BrokenRow()).Tables[0];
