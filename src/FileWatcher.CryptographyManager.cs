@@ -81,9 +81,9 @@ namespace FileWatcher
             }
             catch
             {
-                // On any failure the input is returned unchanged, so the result alone does not
-                // show whether encryption happened.
-                return strValue;
+                // A failure is passed on, so no caller stores the plaintext as if it were
+                // encrypted.
+                throw;
             }
         }
 
