@@ -179,18 +179,19 @@ namespace FileWatcher
                 string[] sendList = rceiverMailAddresses.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach(string send in sendList)               
                 {
-                    MailMessage message = new MailMessage(fromAddress, new MailAddress(send))
+                    using (MailMessage message = new MailMessage(fromAddress, new MailAddress(send))
                     {
                         SubjectEncoding = encdoingMessage,
                         BodyEncoding = encdoingMessage,
                         IsBodyHtml = isBodyHtml,
                         Subject = "Eine neue Datei wurde erstellt: " + fileInfo.Name,
                         Body = CreateMessageBodyHtml(fileInfo)
-                    };
-
-                    // The loop stops at the first failing recipient: those before it already got
-                    // their mail, those after it get none, and the result is false.
-                    SendMessage(message);
+                    })
+                    {
+                        // The loop stops at the first failing recipient: those before it already got
+                        // their mail, those after it get none, and the result is false.
+                        SendMessage(message);
+                    }
                 }
 
                 // Reached only after every recipient was sent to. A list that is empty after
