@@ -57,12 +57,12 @@ namespace FileWatcher
         /// <summary>
         /// smtp verschlüsselt.
         /// </summary>
-        private bool smptHostEnableSsl = false;
+        private bool smtpHostEnableSsl = false;
 
         /// <summary>
         /// Kodierung des Nachrichtentextes.
         /// </summary>
-        private Encoding encdoingMessage = Encoding.UTF8;
+        private Encoding encodingMessage = Encoding.UTF8;
 
         /// <summary>
         /// Ist der Text ist HTML.
@@ -78,7 +78,7 @@ namespace FileWatcher
             // instance. SettingsManager.Load must already have run.
             smtpHost = SettingsManager.FileWatcherSettings.SmtpHostName;
             smtpHostPort = SettingsManager.FileWatcherSettings.SmtpHostPort;
-            smptHostEnableSsl = SettingsManager.FileWatcherSettings.SmtpEnableSsl;
+            smtpHostEnableSsl = SettingsManager.FileWatcherSettings.SmtpEnableSsl;
 
             senderMailAddress = SettingsManager.FileWatcherSettings.SenderMailAddress;
             senderMailAddressDisplayName = SettingsManager.FileWatcherSettings.SenderMailAddressDisplayName;
@@ -90,7 +90,7 @@ namespace FileWatcher
         }
 
         /// <summary>
-        /// Erstellt die SmptClient.
+        /// Erstellt den SmtpClient.
         /// </summary>
         private void CreateSmtpClient()
         {
@@ -104,7 +104,7 @@ namespace FileWatcher
                 }
 
                 smtpClient.Host = smtpHost;
-                smtpClient.EnableSsl = smptHostEnableSsl;
+                smtpClient.EnableSsl = smtpHostEnableSsl;
                 // Timeout is in milliseconds, so a send that takes longer than 10 seconds fails.
                 smtpClient.Timeout = 10000;
                 smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
@@ -159,12 +159,12 @@ namespace FileWatcher
         /// Sendet die Nachricht.
         /// </summary>
         /// <param name="fileInfo">file information.</param>
-        /// <param name="rceiverMailAddresses">mail addresse (to).</param>
-        public (bool, string) SendMessage(FileInfo fileInfo, string rceiverMailAddresses)
+        /// <param name="receiverMailAddresses">mail addresse (to).</param>
+        public (bool, string) SendMessage(FileInfo fileInfo, string receiverMailAddresses)
         {
             // Returns a (success, message) pair. The message is empty on success and otherwise
             // holds the reason or the full exception text.
-            if(string.IsNullOrEmpty(rceiverMailAddresses))
+            if(string.IsNullOrEmpty(receiverMailAddresses))
             {
                 return (false, "ReceiverMailAddresses ist leer!");
             }
@@ -176,13 +176,13 @@ namespace FileWatcher
 
             try
             {
-                string[] sendList = rceiverMailAddresses.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] sendList = receiverMailAddresses.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach(string send in sendList)               
                 {
                     using (MailMessage message = new MailMessage(fromAddress, new MailAddress(send))
                     {
-                        SubjectEncoding = encdoingMessage,
-                        BodyEncoding = encdoingMessage,
+                        SubjectEncoding = encodingMessage,
+                        BodyEncoding = encodingMessage,
                         IsBodyHtml = isBodyHtml,
                         Subject = "Eine neue Datei wurde erstellt: " + fileInfo.Name,
                         Body = CreateMessageBodyHtml(fileInfo)
