@@ -23,11 +23,11 @@ namespace FileWatcher
             int lKeyNeededLen = 16;
             if (strKeyString.Length > lKeyNeededLen)
             {
-                strKeyString = strKeyString.Substring(0, (int)lKeyNeededLen); // muss 16 Zeichen lang sein
+                strKeyString = strKeyString.Substring(0, lKeyNeededLen); // muss 16 Zeichen lang sein
             }
             if (strKeyString.Length < lKeyNeededLen)
             {
-                strKeyString = strKeyString.PadRight((int)(lKeyNeededLen), '#');
+                strKeyString = strKeyString.PadRight(lKeyNeededLen, '#');
             }
             return Encoding.Unicode.GetBytes(strKeyString); // 32Byte lang
         }

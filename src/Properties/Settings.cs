@@ -6,7 +6,7 @@ namespace FileWatcher.Properties
     [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "17.12.0.0")]
     public sealed class Settings : ApplicationSettingsBase
     {
-        private static Settings defaultInstance = (Settings)(object)SettingsBase.Synchronized(new Settings());
+        private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
 
         public static Settings Default
         {
