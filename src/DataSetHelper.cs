@@ -21,8 +21,7 @@ namespace FileWatcher
             //add a column to table for each public property on T
             if (elementType.IsValueType)
             {
-                Type t1 = elementType;
-                Type ColType = Nullable.GetUnderlyingType(t1) ?? t1;
+                Type ColType = Nullable.GetUnderlyingType(elementType) ?? elementType;
                 t.Columns.Add(elementType.Name, ColType);
             }
             else
@@ -97,8 +96,7 @@ namespace FileWatcher
             //add a column to table for each public property on T
             if (elementType.IsValueType)
             {
-                Type t1 = elementType;
-                Type ColType = Nullable.GetUnderlyingType(t1) ?? t1;
+                Type ColType = Nullable.GetUnderlyingType(elementType) ?? elementType;
                 t.Columns.Add(elementType.Name, ColType);
             }
             else
